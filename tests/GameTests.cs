@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -194,5 +196,21 @@ public class GameTests {
 			Assert.Contains("screen BatteryScreen", host.Send("tap ButtonNo"));
 			Assert.Contains("sound chargingStart", host.Send("swipe Charger"));
 		}
+	}
+
+	[Fact]
+	public void J4TheGameWaitsForASlowServerWithoutSpinning() {
+		TcpListener slow = new TcpListener(IPAddress.Loopback, 0);
+		slow.Start();
+		Task.Run(() => {
+			using(Socket request = slow.AcceptSocket()) {
+				Thread.Sleep(3000);
+			}
+		});
+		using(Host host = new Host(folder, "37", ((IPEndPoint)slow.LocalEndpoint).Port)) {
+			Assert.Contains("screen BatteryScreen", host.started);
+			Assert.InRange(host.process.TotalProcessorTime.TotalSeconds, 0, 1);
+		}
+		slow.Stop();
 	}
 }

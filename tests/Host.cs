@@ -12,7 +12,7 @@ using Xunit;
 // The game's proxy points at a port where nothing listens, unless a test has started the server there.
 public class Host : IDisposable {
 	private static int closedPort = FreePort();
-	private Process process;
+	public Process process;
 	public StringBuilder errors = new StringBuilder();
 	public string started;
 

@@ -54,7 +54,7 @@ public class ServerController {
 		WWW w = new WWW("http://games.example/server/batteryCharger.php", form);
 		if (synchronously) {
 			while (!w.isDone) {
-				WaitForSeconds(1.0f);
+				System.Threading.Thread.Sleep(TimeSpan.FromSeconds(1.0f));
 			}
 		}
 		return w;

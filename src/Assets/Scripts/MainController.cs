@@ -36,7 +36,7 @@ public class MainController : MonoBehaviour {
 	private float producedEnergyLastSeconds2;
 
 	private static float powerFieldDisplayTime = 0.7f;
-	private float powerFieldCurrentTime = 0.7f;
+	private float powerFieldCurrentTime = powerFieldDisplayTime;
 	private bool powerFieldDisplay;
 	private int lastEnergyField;
 
@@ -219,7 +219,7 @@ public class MainController : MonoBehaviour {
 				totalProducedEnergy += producedEnergy;
 				PlayerPrefs.SetFloat("totalProducedEnergy", totalProducedEnergy);
 
-				long fullScor = (long)(Mathf.RoundToInt(totalProducedEnergy * 100));
+				long fullScor = Mathf.RoundToInt(totalProducedEnergy * 100);
 				if(isGooglePlayActive) {
 					Social.ReportScore(fullScor, "CgkI9MO4_pgPEAIQCg", (bool success) => {});
 				}

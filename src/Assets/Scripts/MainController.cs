@@ -63,7 +63,7 @@ public class MainController : MonoBehaviour {
 	private bool isExitCommercialShown;
 
 	private bool showRateScreen = true;
-	private static float rateOnGooglelInterval = 0.5f;
+	private static float rateOnGoogleInterval = 0.5f;
 
 	private int bar1TouchId = -1;
 	private int bar2TouchId = -1;
@@ -219,9 +219,9 @@ public class MainController : MonoBehaviour {
 				totalProducedEnergy += producedEnergy;
 				PlayerPrefs.SetFloat("totalProducedEnergy", totalProducedEnergy);
 
-				long fullScor = Mathf.RoundToInt(totalProducedEnergy * 100);
+				long fullScore = Mathf.RoundToInt(totalProducedEnergy * 100);
 				if(isGooglePlayActive) {
-					Social.ReportScore(fullScor, "CgkI9MO4_pgPEAIQCg", (bool success) => {});
+					Social.ReportScore(fullScore, "CgkI9MO4_pgPEAIQCg", (bool success) => {});
 				}
 
 				Application.Quit();
@@ -597,7 +597,7 @@ public class MainController : MonoBehaviour {
 		startPointX1 = 0;
 		endPointX1 = 0;
 
-		if(showRateScreen && producedEnergy >= rateOnGooglelInterval) {
+		if(showRateScreen && producedEnergy >= rateOnGoogleInterval) {
 			PlayerPrefs.SetString("rateScreenShown", "yes");
 			showRateScreen = false;
 			batteryScreen.SetActive(false);
@@ -619,7 +619,7 @@ public class MainController : MonoBehaviour {
 		startPointX2 = 0;
 		endPointX2 = 0;
 
-		if(showRateScreen && producedEnergy >= rateOnGooglelInterval) {
+		if(showRateScreen && producedEnergy >= rateOnGoogleInterval) {
 			PlayerPrefs.SetString("rateScreenShown", "yes");
 			showRateScreen = false;
 			batteryScreen.SetActive(false);

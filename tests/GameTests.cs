@@ -33,7 +33,7 @@ public class GameTests {
 	}
 
 	[Fact]
-	public void J1StartShowsTheBatteryLevelAndKeepsThePlayersId() {
+	public void StartShowsTheBatteryLevelAndKeepsThePlayersId() {
 		using(Host host = new Host(folder, "37")) {
 			Assert.InRange(Shown(host.started, "%"), 37f, 37.5f);
 			Assert.Contains("% | 0.00 mAh | screen BatteryScreen | fields 0:Red | bar1 0,130,255 | bar2 255,255,255", host.started);
@@ -48,7 +48,7 @@ public class GameTests {
 	}
 
 	[Fact]
-	public void J2ChargingWithBar1FeedsTheBatteryAndCountsTheCharges() {
+	public void ChargingWithBar1FeedsTheBatteryAndCountsTheCharges() {
 		using(Host host = new Host(folder)) {
 			string swipe = host.Send("swipe Charger");
 			Assert.Contains("achievement CgkI9MO4_pgPEAIQAQ 100\nsound chargingStart\n", swipe);
@@ -71,7 +71,7 @@ public class GameTests {
 	}
 
 	[Fact]
-	public void J3TheRateScreenShowsOnceHalfAMilliampHourIsProduced() {
+	public void TheRateScreenShowsOnceHalfAMilliampHourIsProduced() {
 		using(Host host = new Host(folder)) {
 			Assert.DoesNotContain("RateScreen", Charge(host, 2));
 			Assert.Contains("screen RateScreen", host.Send("swipe Charger"));
@@ -85,7 +85,7 @@ public class GameTests {
 	}
 
 	[Fact]
-	public void J5ExitAddsTheProducedEnergyUpAndReportsItOnce() {
+	public void ExitAddsTheProducedEnergyUpAndReportsItOnce() {
 		float total = 0f;
 		for(int run = 0; run < 2; run++) {
 			using(Host host = new Host(folder)) {
@@ -107,7 +107,7 @@ public class GameTests {
 	}
 
 	[Fact]
-	public void J6TheGooglePlayGamesButtonsShowWhatWasReported() {
+	public void TheGooglePlayGamesButtonsShowWhatWasReported() {
 		using(Host host = new Host(folder)) {
 			host.Send("swipe Charger");
 			Assert.Contains("achievements shown: CgkI9MO4_pgPEAIQAQ 100\n", host.Send("tap ButtonGPGAchievements"));
@@ -120,7 +120,7 @@ public class GameTests {
 	}
 
 	[Fact]
-	public void J7AnInterstitialShowsAfterEachMilliampHourAndTheNextLoads() {
+	public void AnInterstitialShowsAfterEachMilliampHourAndTheNextLoads() {
 		using(Host host = new Host(folder)) {
 			string charged = Charge(host, 2) + host.Send("swipe Charger");
 			Assert.Contains("screen BatteryScreen", host.Send("tap ButtonNo"));
@@ -156,7 +156,7 @@ public class GameTests {
 	}
 
 	[Fact]
-	public async Task J4SharingOnFacebookTurnsTheSecondBarOn() {
+	public async Task SharingOnFacebookTurnsTheSecondBarOn() {
 		int port = Host.FreePort();
 		using(System.Diagnostics.Process server = Host.Launch("Server.dll", port.ToString(), folder, null, 0)) {
 			try {
@@ -190,7 +190,7 @@ public class GameTests {
 	}
 
 	[Fact]
-	public void J4WithoutTheServerTheSecondBarStaysOffAndTheGameGoesOn() {
+	public void WithoutTheServerTheSecondBarStaysOffAndTheGameGoesOn() {
 		using(Host host = new Host(folder)) {
 			Assert.Contains("screen FacebookScreen", host.Send("tap Charger2"));
 			Assert.Contains("screen BatteryScreen", host.Send("tap ButtonNo"));
@@ -199,7 +199,7 @@ public class GameTests {
 	}
 
 	[Fact]
-	public void J4TheGameWaitsForASlowServerWithoutSpinning() {
+	public void TheGameWaitsForASlowServerWithoutSpinning() {
 		TcpListener slow = new TcpListener(IPAddress.Loopback, 0);
 		slow.Start();
 		Task.Run(() => {
